@@ -93,6 +93,92 @@ namespace AgentFacade
 	        public RECT rcNormalPosition;
         }
 
+        public AgentWindow()
+        {
+            InitializeComponent();
+            // The skin is laid out in the background bitmap's pixels, so no font scaling on load.
+            this.AutoScaleMode = AutoScaleMode.None;
+            // The size and shape come from the background before anything can paint.
+            SetBackgroundBitmap(Path.Combine(Application.StartupPath, Path.Combine("images", "background.png")), this.TransparencyKey);
+
+            agent = new AgentTranslation.AgentComponent();
+            if (agent.ProgramID == "")
+            {
+                // FirstRun stores the program ID it gets; a new agent reads it back.
+                FirstRun();
+                agent = new AgentTranslation.AgentComponent();
+            }
+            agent.initEvents();
+            agent.ChangeContent += new AgentTranslation.DoAgentItem(agent_ChangeContent);
+            agent.ContentDisplayReady += new AgentTranslation.ContentReady(agent_ContentDisplayReadyOnWorker);
+            tn.ContentClick += new EventHandler(tn_ContentClick);
+
+            startupTimer.Interval = 1000;
+            startupTimer.Tick += new EventHandler(startupTimer_Tick);
+            connectionTimer.Interval = MSECS_PER_MIN;
+            connectionTimer.Tick += new EventHandler(connectionTimer_Tick);
+            contentChecker.Interval = MSECS_PER_MIN;
+            contentChecker.Tick += new EventHandler(contentChecker_Tick);
+            iconChanger.Interval = 500;
+            iconChanger.Tick += new EventHandler(iconChanger_Tick);
+            contentChanger.SynchronizingObject = this;
+            contentChanger.Elapsed += new System.Timers.ElapsedEventHandler(contentChanger_Elapsed);
+            iconNames = new ArrayList(new string[] { "chest.ico", "chest_new.ico" });
+
+            sysTray.Icon = new Icon(Application.StartupPath + "\\images\\chest.ico");
+            sysTray.MouseDown += new MouseEventHandler(sysTray_MouseDown);
+            sysTray.MouseUp += new MouseEventHandler(sysTray_MouseUp);
+            sysTray.ContextMenu = new ContextMenu(new MenuItem[] {
+                new MenuItem("Open", new EventHandler(miOpen_Click)),
+                new MenuItem("Options", new EventHandler(miOptions_Click)),
+                new MenuItem("About", new EventHandler(miAbout_Click)),
+                new MenuItem("Exit", new EventHandler(miExit_Click)) });
+            cmMain = new ContextMenu(new MenuItem[] {
+                new MenuItem("Home", new EventHandler(miMainHome_Click)),
+                new MenuItem("Refresh", new EventHandler(miMainRefresh_Click)),
+                new MenuItem("Close", new EventHandler(miMainClose_Click)),
+                new MenuItem("Options", new EventHandler(miMainOptions_Click)),
+                new MenuItem("About", new EventHandler(miMainAbout_Click)),
+                new MenuItem("Exit", new EventHandler(miMainExit_Click)) });
+
+            processSkinDetails();
+            axWebMain.DocumentComplete += new AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEventHandler(axWeb_DocumentComplete);
+            axWebLower.DocumentComplete += new AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEventHandler(axWeb_DocumentComplete);
+
+            // The handle exists before the window first shows, so that loadService's callback can
+            // always be handed to this thread. The program starts in the tray.
+            CreateHandle();
+            hideToSysTray();
+            startupTimer.Start();
+            connectionTimer.Start();
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            // The window starts hidden, so the loop runs without a main form and ends when the
+            // window is closed (Exit) or on Application.Exit.
+            AgentWindow window = new AgentWindow();
+            window.Disposed += new EventHandler(window_Disposed);
+            Application.Run();
+        }
+
+        private static void window_Disposed(object sender, EventArgs e)
+        {
+            Application.Exit();
+        }
+
+        private void axWeb_DocumentComplete(object sender, AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEvent e)
+        {
+            ((ICustomDoc)((AxSHDocVw.AxWebBrowser)sender).Document).SetUIHandler(this);
+        }
+
+        private void agent_ContentDisplayReadyOnWorker()
+        {
+            // loadService's callback raises ContentDisplayReady on a worker thread.
+            BeginInvoke(new MethodInvoker(agent_ContentDisplayReady));
+        }
+
         protected override void Dispose(bool disposing)
         {
             // The tray icon is disposed explicitly so its icon leaves the notification area when
@@ -232,14 +318,14 @@ namespace AgentFacade
             { 
                for (int x = 0; x < Width; x++) 
                { 
-                  // Color equality compares ARGB and known-colour identity, so a pixel that only
-                  // looks like the key colour may still count as opaque.
-                  if (bitmap.GetPixel(x, y) != transparencyColor) 
+                  // Compared by ARGB value: Color equality also compares known-colour identity,
+                  // which a pixel read from a bitmap never has.
+                  if (bitmap.GetPixel(x, y).ToArgb() != transparencyColor.ToArgb()) 
                   { 
                      // Set the start of the non-transparent portion 
                      int x0 = x; 
                      // Determine the end of the non-transparent portion 
-                     while (x < Width && bitmap.GetPixel(x, y) != transparencyColor) x++; 
+                     while (x < Width && bitmap.GetPixel(x, y).ToArgb() != transparencyColor.ToArgb()) x++; 
                      // Add the non-transparent portion 
                      path.AddRectangle(new Rectangle(x0, y, x - x0, 1)); 
                   } 
@@ -316,7 +402,7 @@ namespace AgentFacade
 
             // Images load from imagePath joined with the file name; a missing file throws here
             // during skin setup.
-            p.Image = Image.FromFile(imagePath + "\\" + normalImage);
+            p.Image = Image.FromFile(Path.Combine(imagePath, normalImage));
             p.BorderStyle = System.Windows.Forms.BorderStyle.None;
             p.MouseUp += new System.Windows.Forms.MouseEventHandler(this.p_MouseUp);
             p.MouseDown += new System.Windows.Forms.MouseEventHandler(this.p_MouseDown);
@@ -407,7 +493,7 @@ namespace AgentFacade
                 // normal.
                 if (control.name == p.Name)
                     if (control.controlClass != "toggle")
-                        p.Image = Image.FromFile(control.imagePath + "\\" + control.imageNormal);                                
+                        p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageNormal));                                
             }
         }
 
@@ -419,7 +505,7 @@ namespace AgentFacade
             foreach (SkinControl control in sd.skinControls)
             {
                 if (control.name == p.Name)
-                    p.Image = Image.FromFile(control.imagePath + "\\" + control.imageDown);                
+                    p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageDown));                
             }
         }
 
@@ -432,7 +518,7 @@ namespace AgentFacade
             {
                 // Toggled buttons keep their pressed image on hover and leave.
                 if ((control.name == p.Name)&&(!control.toggle))
-                    p.Image = Image.FromFile(control.imagePath + "\\" + control.imageNormal);                
+                    p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageNormal));                
             }
         }
 
@@ -444,7 +530,7 @@ namespace AgentFacade
             foreach (SkinControl control in sd.skinControls)
             {
                 if ((control.name == p.Name)&&(!control.toggle))
-                    p.Image = Image.FromFile(control.imagePath + "\\" + control.imageOver);                
+                    p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageOver));                
             }
         }
 
@@ -465,7 +551,7 @@ namespace AgentFacade
                             if (control.name == this.Controls[i].Name)
                             {
                                 PictureBox p = (PictureBox) this.Controls[i];
-                                p.Image = Image.FromFile(control.imagePath + "\\" + control.imageNormal);                
+                                p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageNormal));                
                             }
                         }
                     }
@@ -485,7 +571,7 @@ namespace AgentFacade
                             {
                                 control.toggle = true;
                                 PictureBox p = (PictureBox) this.Controls[i];
-                                p.Image = Image.FromFile(control.imagePath + "\\" + control.imageDown);                
+                                p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageDown));                
                             }
                         }
                     }
@@ -951,9 +1037,11 @@ namespace AgentFacade
                 startupTimer.Stop ();
                 iconChanger.Stop ();
                 contentChecker.Stop ();
+                // Restored before Show: a minimized window that shows raises Resize, whose handler
+                // would hide it again.
+                this.WindowState = FormWindowState.Normal;
                 this.Show ();                    
                 this.BringToFront ();
-                this.WindowState = FormWindowState.Normal;
                 Icon c = new Icon (Application.StartupPath + "\\images\\chest.ico");
                 sysTray.Icon = c;
                 this.Update ();
@@ -1000,9 +1088,9 @@ namespace AgentFacade
         {
             try
             {
-                // Main content is reset only when there is more than one service item; lower
-                // rotation starts whenever any sponsored item exists.
-                if (agent.serviceContent.Length > 1)
+                // Main content is reset whenever any service item exists; lower rotation starts
+                // whenever any sponsored item exists.
+                if (agent.serviceContent.Length > 0)
                 {
                     changeMainContent (0);
                 }

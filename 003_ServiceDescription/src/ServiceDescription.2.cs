@@ -128,6 +128,10 @@ namespace ServiceDescription
 
         public bool Authenticate(string userName, string password, string authenticationURI)
         {
+            ZalsaLinServiceDescription kc = new ZalsaLinServiceDescription();
+            kc.Url = authenticationURI;
+            isAuthenticated = kc.AuthenticateUser(userName, password, programID);
+            kc.Dispose();
             return isAuthenticated;
         }
     }

@@ -14,7 +14,13 @@ namespace ServiceDescription {
         
         /// <remarks/>
         public ZalsaLinServiceDescription() {
-            this.Url = "http://www.contentservice.example/mb3/servicedescriptions.asmx";
+            string urlSetting = System.Configuration.ConfigurationManager.AppSettings["ServiceDescription.ZalsaLinServiceDescription"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "http://www.contentservice.example/mb3/servicedescriptions.asmx";
+            }
         }
         
         /// <remarks/>
