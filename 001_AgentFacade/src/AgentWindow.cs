@@ -156,6 +156,9 @@ namespace AgentFacade
         [STAThread]
         static void Main()
         {
+            // The service calls wait on this thread for replies that Mono's HTTP client posts to the
+            // thread's synchronization context: a Windows Forms one would never deliver them.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             // The window starts hidden, so the loop runs without a main form and ends when the
             // window is closed (Exit) or on Application.Exit.
             AgentWindow window = new AgentWindow();
@@ -250,6 +253,17 @@ namespace AgentFacade
             ((System.ComponentModel.ISupportInitialize)(this.axWebLower)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.axWebMain)).EndInit();
             this.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// A hidden window counts as minimized, as on Windows, where it is only ever hidden while
+        /// minimized. Mono reads a window's state back from X once it has been shown, and X keeps
+        /// none for a hidden window.
+        /// </summary>
+        public new FormWindowState WindowState
+        {
+            get { return Visible ? base.WindowState : FormWindowState.Minimized; }
+            set { base.WindowState = value; }
         }
 
         private void sysTray_DblClick(object sender, System.EventArgs e)
