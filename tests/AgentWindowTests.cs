@@ -88,7 +88,7 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
     {
         p.On(w.hideToSysTray);
         p.On(w.StartUpBrowser);
-        p.WaitFor(() => Main == S1 && Lower == A1);
+        p.WaitFor(() => Main == S1 && Lower == A1 && w.Visible && w.WindowState == FormWindowState.Normal);
     }
 
     [Fact]
@@ -108,7 +108,6 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
     public void OpeningShowsTheFirstServiceAndSponsoredItems()
     {
         Open();
-        p.WaitFor(() => w.Visible && w.WindowState == FormWindowState.Normal);
         Assert.False(Enabled("contentChecker"));
     }
 
@@ -166,11 +165,16 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
         Open();
         Assert.False(p.On(() => w.Region.IsVisible(1, 1)));
         Assert.True(p.On(() => w.Region.IsVisible(300, 220)));
-        Point start = p.On(() => w.Location);
-        p.Call(w, "AgentWindow_MouseDown", w, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
-        p.Call(w, "AgentWindow_MouseMove", w, new MouseEventArgs(MouseButtons.Left, 0, 45, 50, 0));
-        p.Call(w, "AgentWindow_MouseUp", w, new MouseEventArgs(MouseButtons.Left, 1, 45, 50, 0));
-        p.WaitFor(() => w.Location == new Point(start.X + 25, start.Y + 30));
+        // Read where the window is as the drag starts, in case the window manager placed it since.
+        Point target = p.On(delegate
+        {
+            Point start = w.Location;
+            p.Call(w, "AgentWindow_MouseDown", w, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+            p.Call(w, "AgentWindow_MouseMove", w, new MouseEventArgs(MouseButtons.Left, 0, 45, 50, 0));
+            p.Call(w, "AgentWindow_MouseUp", w, new MouseEventArgs(MouseButtons.Left, 1, 45, 50, 0));
+            return new Point(start.X + 25, start.Y + 30);
+        });
+        p.WaitFor(() => w.Location == target);
     }
 
     [Fact]
