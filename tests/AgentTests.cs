@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using AgentFacade;
 using AgentTranslation;
+using Microsoft.Win32;
 using ServiceDescription;
 using Xunit;
 
@@ -52,6 +53,7 @@ public class AgentTests
         Assert.Equal("ZL-1001", stored.ProgramID);
         Assert.Equal("user@example.com", stored.Email);
         Assert.Equal("zalsalin", stored.Password);
+        Assert.NotEqual("zalsalin", Registry.CurrentUser.OpenSubKey(@"Software\AlriRo Media\ZalsaLin").GetValue("Password"));
     }
 
     [Fact]
@@ -79,6 +81,30 @@ public class AgentTests
             agent.serviceContent.Select(c => c.ContentURL));
         Assert.Equal(new[] { "http://content.example/test/a1.htm", "http://content.example/test/a2.htm" }, agent.adContent.Select(c => c.ContentURL));
         Assert.Equal(new[] { 1000, 600 }, agent.adContent.Select(c => c.ContentDuration));
+    }
+
+    [Fact]
+    public void LoadServiceThatTheServiceFailsRaisesNoDataReadyAndMarksItNotConnected()
+    {
+        ServiceDescription.ServiceDescription service = new ServiceDescription.ServiceDescription();
+        bool raised = false;
+        service.DataReady += delegate { raised = true; };
+        service.isConnected = true;
+        string data = File.ReadAllText(DataFile);
+        // The service fails on a data file it cannot read.
+        File.WriteAllText(DataFile, "");
+        try
+        {
+            service.loadService("ZL-1001");
+            for (int i = 0; i < 200 && service.isConnected && !raised; i++)
+                Thread.Sleep(50);
+        }
+        finally
+        {
+            File.WriteAllText(DataFile, data);
+        }
+        Assert.False(raised);
+        Assert.False(service.isConnected);
     }
 
     [Fact]

@@ -25,7 +25,7 @@ namespace AgentFacade
         [DllImport("winmm.dll")]
         public static extern bool PlaySound(
             string filename, // sound file name
-            long hmodule,   // Handle can be set null
+            IntPtr hmodule, // Handle can be set null
             int dword      //  SND_FILENAME,SND_SYNC Bitwise
             );
         [DllImport("User32")]
@@ -274,9 +274,12 @@ namespace AgentFacade
         private void AgentWindow_Resize(object sender, System.EventArgs e)
         {
             // A minimize that did not come from Minimize() hides the window so it lives only in
-            // the tray; Minimize() sets the flag so the window stays on the taskbar instead.
+            // the tray; Minimize() sets the flag so the window stays on the taskbar instead, until
+            // it is restored.
             if ((System.Windows.Forms.FormWindowState.Minimized == this.WindowState) && (minimize == false)) 
                 this.Hide (); 
+            else if (System.Windows.Forms.FormWindowState.Minimized != this.WindowState)
+                minimize = false;
         }
 
         public void hideToSysTray ()
@@ -378,6 +381,8 @@ namespace AgentFacade
                 grTemp.DrawImage(BackgroundBitmap, 0, 0, BackgroundBitmap.Width, BackgroundBitmap.Height);
             }
             gr.DrawImage(bmTemp, 0, 0);
+            grTemp.Dispose();
+            bmTemp.Dispose();
         }
 
         private void tn_ContentClick(object sender, EventArgs e)
@@ -532,7 +537,12 @@ namespace AgentFacade
             {
                 // Toggled buttons keep their pressed image on hover and leave.
                 if ((control.name == p.Name)&&(!control.toggle))
+                {
+                    // The replaced image is disposed, so hovering does not pile up images.
+                    Image old = p.Image;
                     p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageNormal));                
+                    old.Dispose();
+                }
             }
         }
 
@@ -544,7 +554,11 @@ namespace AgentFacade
             foreach (SkinControl control in sd.skinControls)
             {
                 if ((control.name == p.Name)&&(!control.toggle))
+                {
+                    Image old = p.Image;
                     p.Image = Image.FromFile(Path.Combine(control.imagePath, control.imageOver));                
+                    old.Dispose();
+                }
             }
         }
 
@@ -744,7 +758,7 @@ namespace AgentFacade
                 {
                     try
                     {
-                        PlaySound (Application.StartupPath + "\\images\\ZalsaLin.wav", 0, 0x00020001);
+                        PlaySound (Application.StartupPath + "\\images\\ZalsaLin.wav", IntPtr.Zero, 0x00020001);
                     }
                     catch {}
                 }
@@ -878,6 +892,8 @@ namespace AgentFacade
 
         private void iconChanger_Tick(object sender, System.EventArgs e)
         {
+            // Each tick makes a new icon; the one it replaces is disposed below.
+            Icon old = sysTray.Icon;
             // Animates only while connected and after an update was seen; otherwise the tray shows
             // the not-connected icon on every tick.
             if ((agent.isConnected == true)&&(isContentUpdated))
@@ -896,6 +912,7 @@ namespace AgentFacade
                 Icon c = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico");
                 sysTray.Icon = c;
             }
+            old.Dispose();
         }
 
         private void startupTimer_Tick(object sender, System.EventArgs e)

@@ -54,7 +54,7 @@ namespace AgentFacade
             timer.Start ();
 
             if (playSound)
-                AgentWindow.PlaySound (Path.Combine (Application.StartupPath, Path.Combine ("images", "ZalsaLin.wav")), 0, 0x00020001);
+                AgentWindow.PlaySound (Path.Combine (Application.StartupPath, Path.Combine ("images", "ZalsaLin.wav")), IntPtr.Zero, 0x00020001);
         }
 
         // The height change of one timer step, so that the whole height takes the given time.

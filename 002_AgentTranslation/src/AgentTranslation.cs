@@ -4,6 +4,8 @@ using ServiceDescription;
 using Microsoft.Win32;
 using System.Threading;
 using System.Collections;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace AgentTranslation
 {
@@ -53,7 +55,8 @@ namespace AgentTranslation
             //  This is a hook for the timer listener in the GUI
 
 
-            TimerAction();
+            if (TimerAction != null)
+                TimerAction();
 
         }   //  End agentTimer_Elapsed
     }   //  End class AgentTimer
@@ -102,7 +105,7 @@ namespace AgentTranslation
                     RegistryKey mySoftware = Registry.CurrentUser.OpenSubKey("Software", true);
                     RegistryKey myCompanyKey = mySoftware.CreateSubKey("AlriRo Media");
                     RegistryKey myAppKey = myCompanyKey.CreateSubKey("ZalsaLin");
-                    myAppKey.SetValue("Password", value);
+                    myAppKey.SetValue("Password", Protect(value));
                     myAppKey.Close();
                 }
                 catch { }
@@ -172,6 +175,16 @@ namespace AgentTranslation
             }
         }
 
+        //  The password is kept encrypted for the current user, not as plain text.
+        static string Protect(string value)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser));
+        }
+        static string Unprotect(string value)
+        {
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+        }
+
         public bool isConnected = false;
         public bool newData = false;
 
@@ -195,14 +208,14 @@ namespace AgentTranslation
                     if (appKeys.Length == 0)
                     {
                         myAppKey.SetValue("Email", "");
-                        myAppKey.SetValue("Password", "");
+                        myAppKey.SetValue("Password", Protect(""));
                         myAppKey.SetValue("ShowToast", true);
                         myAppKey.SetValue("PlaySound", true);
                         myAppKey.SetValue("ProgramID", "");
                     }
                     else
                     {
-                        password = (string)myAppKey.GetValue("Password");
+                        password = Unprotect((string)myAppKey.GetValue("Password"));
                         email = (string)myAppKey.GetValue("Email");
                         showToast = Boolean.Parse((string)myAppKey.GetValue("ShowToast"));
                         playSound = Boolean.Parse((string)myAppKey.GetValue("PlaySound"));

@@ -28,7 +28,9 @@ namespace ServiceDescription
             try
             {
                 kc = new ZalsaLinServiceDescription();
-                kc.BeginCheckUpdateContent(programId, loadServiceCallback, null);
+                // The client goes with the request, so that the callback ends and disposes this
+                // one even when another call has replaced kc meanwhile.
+                kc.BeginCheckUpdateContent(programId, loadServiceCallback, kc);
             }
             catch (Exception)
             {
@@ -37,11 +39,13 @@ namespace ServiceDescription
         }
         public void loadServiceCallback(IAsyncResult ar)
         {
+            ZalsaLinServiceDescription kc = (ZalsaLinServiceDescription)ar.AsyncState;
             try
             {
                 ServiceData result = kc.EndCheckUpdateContent(ar);
                 isConnected = true;
-                DataReady(result);
+                if (DataReady != null)
+                    DataReady(result);
             }
             catch(Exception)
             {

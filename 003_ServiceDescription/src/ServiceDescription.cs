@@ -19,7 +19,7 @@ namespace ServiceDescription {
                 this.Url = urlSetting;
             }
             else {
-                this.Url = "http://www.contentservice.example/mb3/servicedescriptions.asmx";
+                this.Url = "https://www.contentservice.example/mb3/servicedescriptions.asmx";
             }
         }
         
@@ -91,7 +91,8 @@ namespace ServiceDescription {
 				object[] results = this.EndInvoke(asyncResult);
 				return ((string)(results[0]));
 			} catch (Exception) {
-				return "";
+				// Passed on: the caller marks the service not connected.
+				throw;
 			}
         }
         
@@ -113,7 +114,8 @@ namespace ServiceDescription {
 				return this.BeginInvoke("CheckUpdateContent", new object[] {
 						ProgramId}, callback, asyncState);
 			} catch (Exception) {
-				return null;
+				// Passed on: the caller marks the service not connected.
+				throw;
 			}
         }
         
@@ -123,7 +125,8 @@ namespace ServiceDescription {
 				object[] results = this.EndInvoke(asyncResult);
 				return ((ServiceData)(results[0]));
 			} catch (Exception) {
-				return null;
+				// Passed on: the caller marks the service not connected.
+				throw;
 			}
         }
         
@@ -155,7 +158,8 @@ namespace ServiceDescription {
 				object[] results = this.EndInvoke(asyncResult);
 				return ((ServiceUpdate)(results[0]));
 			} catch (Exception) {
-				return null;
+				// Passed on: the caller marks the service not connected.
+				throw;
 			}
         }
     }
