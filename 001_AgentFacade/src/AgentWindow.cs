@@ -274,12 +274,9 @@ namespace AgentFacade
         private void AgentWindow_Resize(object sender, System.EventArgs e)
         {
             // A minimize that did not come from Minimize() hides the window so it lives only in
-            // the tray; Minimize() sets the flag so the window stays on the taskbar instead, until
-            // it is restored.
+            // the tray; Minimize() sets the flag so the window stays on the taskbar instead.
             if ((System.Windows.Forms.FormWindowState.Minimized == this.WindowState) && (minimize == false)) 
                 this.Hide (); 
-            else if (System.Windows.Forms.FormWindowState.Minimized != this.WindowState)
-                minimize = false;
         }
 
         public void hideToSysTray ()
