@@ -53,9 +53,10 @@ public class ProgramFixture : IDisposable
 
     public void Dispose()
     {
-        // Hidden first, which stops the rotation timer that would call into the disposed window.
-        // The loop's thread is a background one: it ends with the run.
-        On(delegate { Window.hideToSysTray(); Window.Dispose(); });
+        // Hidden first, which stops the rotation timer that would call into the disposed window;
+        // the polling that hiding starts is stopped too, so that no request is in flight as the
+        // run ends. The loop's thread is a background one: it ends with the run.
+        On(delegate { Window.hideToSysTray(); ((System.Windows.Forms.Timer)Field("contentChecker")).Stop(); Window.Dispose(); });
     }
 }
 
@@ -86,6 +87,9 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
 
     void Open()
     {
+        // A window that the last step showed is first left for the window manager to map, as a
+        // user's next click would be; closing it sooner can leave it minimized in X.
+        p.WaitFor(() => !w.Visible || w.WindowState == FormWindowState.Normal);
         p.On(w.hideToSysTray);
         p.On(w.StartUpBrowser);
         p.WaitFor(() => Main == S1 && Lower == A1 && w.Visible && w.WindowState == FormWindowState.Normal);
@@ -165,7 +169,10 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
         Open();
         Assert.False(p.On(() => w.Region.IsVisible(1, 1)));
         Assert.True(p.On(() => w.Region.IsVisible(300, 220)));
-        // Read where the window is as the drag starts, in case the window manager placed it since.
+        // Read where the window is as the drag starts, once the window manager has stopped placing
+        // it.
+        for (Point placed = Point.Empty; placed != p.On(() => w.Location); Thread.Sleep(300))
+            placed = p.On(() => w.Location);
         Point target = p.On(delegate
         {
             Point start = w.Location;
@@ -183,8 +190,11 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
         Open();
         Click("minimize");
         p.WaitFor(() => w.Visible && w.WindowState == FormWindowState.Minimized);
-        // A tray click restores it.
+        // A tray click restores it and loads the content again; the close comes after that load.
+        ManualResetEvent loaded = new ManualResetEvent(false);
+        Agent.ContentDisplayReady += delegate { loaded.Set(); };
         p.On(w.StartUpBrowser);
+        Assert.True(loaded.WaitOne(10000));
         p.WaitFor(() => w.Visible && w.WindowState == FormWindowState.Normal);
         Click("close");
         Assert.False(p.On(() => w.Visible));
@@ -199,6 +209,8 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
         TaskbarNotifier toast = (TaskbarNotifier)p.Field("tn");
         Open();
         p.On(w.hideToSysTray);
+        // A user's time in the tray, in which the window manager is done with the minimize.
+        Thread.Sleep(1000);
         p.Call(w, "contentChecker_Tick", null, EventArgs.Empty);
         Assert.False(Enabled("iconChanger"));
         Assert.Equal(250, p.On(() => ((System.Windows.Forms.Timer)p.Field("contentChecker")).Interval));
@@ -209,6 +221,8 @@ public class AgentWindowTests : IClassFixture<ProgramFixture>
         Assert.True(p.On(() => toast.Visible));
         p.Call(toast, "OnClick", EventArgs.Empty);
         p.WaitFor(() => w.Visible);
+        // Put away, as its own timer would, so that it does not stay on top into the next test.
+        p.On(toast.Hide);
     }
 
     [Fact]
