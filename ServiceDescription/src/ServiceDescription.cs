@@ -14,8 +14,7 @@ namespace ServiceDescription
         public ServiceDetails details;
         public bool isConnected = false;
         public ServiceUpdate updateDetails;
-        IAsyncResult _ar;
-        ZalsaLinServiceDescription kc;
+        ZalsaLinServiceDescription client;
         public event ChangeServiceData ChangeData;
         public event ChangeServiceData DataReady;
 
@@ -27,10 +26,10 @@ namespace ServiceDescription
         {
             try
             {
-                kc = new ZalsaLinServiceDescription();
+                client = new ZalsaLinServiceDescription();
                 // The client goes with the request, so that the callback ends and disposes this
-                // one even when another call has replaced kc meanwhile.
-                kc.BeginCheckUpdateContent(programId, loadServiceCallback, kc);
+                // one even when another call has replaced the field meanwhile.
+                client.BeginCheckUpdateContent(programId, loadServiceCallback, client);
             }
             catch (Exception)
             {
@@ -39,10 +38,10 @@ namespace ServiceDescription
         }
         public void loadServiceCallback(IAsyncResult ar)
         {
-            ZalsaLinServiceDescription kc = (ZalsaLinServiceDescription)ar.AsyncState;
+            ZalsaLinServiceDescription client = (ZalsaLinServiceDescription)ar.AsyncState;
             try
             {
-                ServiceData result = kc.EndCheckUpdateContent(ar);
+                ServiceData result = client.EndCheckUpdateContent(ar);
                 isConnected = true;
                 if (DataReady != null)
                     DataReady(result);
@@ -53,7 +52,7 @@ namespace ServiceDescription
             }
             finally
             {
-                kc.Dispose();
+                client.Dispose();
             }
         }
         public ServiceUpdate checkForUpdates(string programId)
@@ -61,13 +60,13 @@ namespace ServiceDescription
 
             try
             {
-                kc = new ZalsaLinServiceDescription();
-                IAsyncResult _ar = kc.BeginisContentUpdated(programId, null, null);
+                client = new ZalsaLinServiceDescription();
+                IAsyncResult _ar = client.BeginisContentUpdated(programId, null, null);
                 _ar.AsyncWaitHandle.WaitOne();
-                ServiceUpdate result = kc.EndisContentUpdated(_ar);
+                ServiceUpdate result = client.EndisContentUpdated(_ar);
                 updateDetails = result;
                 isConnected = true;
-                kc.Dispose();
+                client.Dispose();
 
                 return result;
             }
@@ -82,11 +81,11 @@ namespace ServiceDescription
         {
             try
             {
-                kc = new ZalsaLinServiceDescription();
-                IAsyncResult _ar = kc.BeginAuthenticateUser("", "", programId, null, null);
+                client = new ZalsaLinServiceDescription();
+                IAsyncResult _ar = client.BeginAuthenticateUser("", "", programId, null, null);
                 _ar.AsyncWaitHandle.WaitOne();
-                isConnected = kc.EndAuthenticateUser(_ar);
-                kc.Dispose();
+                isConnected = client.EndAuthenticateUser(_ar);
+                client.Dispose();
                 return isConnected;
             }
             catch (Exception)
@@ -100,13 +99,13 @@ namespace ServiceDescription
         {
             try
             {
-                kc = new ZalsaLinServiceDescription();
+                client = new ZalsaLinServiceDescription();
                 string result;
-                IAsyncResult _ar = kc.BeginGetProgramID(email, password, "3", null, null);
+                IAsyncResult _ar = client.BeginGetProgramID(email, password, "3", null, null);
                 _ar.AsyncWaitHandle.WaitOne();
-                result = kc.EndGetProgramID(_ar);
+                result = client.EndGetProgramID(_ar);
                 isConnected = true;
-                kc.Dispose();
+                client.Dispose();
 
                 return result;
             }
@@ -132,10 +131,10 @@ namespace ServiceDescription
 
         public bool Authenticate(string userName, string password, string authenticationURI)
         {
-            ZalsaLinServiceDescription kc = new ZalsaLinServiceDescription();
-            kc.Url = authenticationURI;
-            isAuthenticated = kc.AuthenticateUser(userName, password, programID);
-            kc.Dispose();
+            ZalsaLinServiceDescription client = new ZalsaLinServiceDescription();
+            client.Url = authenticationURI;
+            isAuthenticated = client.AuthenticateUser(userName, password, programID);
+            client.Dispose();
             return isAuthenticated;
         }
     }
