@@ -285,12 +285,11 @@ namespace AgentFacade
             // both.
             contentChanger.Stop();
             contentChecker.Start ();
-            object URL = new object ();
             object s = null;
             object headers = 2;
             // Both panes are sent back to the local intro page, so no remote content keeps loading
             // while the window is hidden.
-            URL = Application.StartupPath + "\\images\\intro.htm";
+            object URL = Application.StartupPath + "\\images\\intro.htm";
             axWebMain.Navigate2(ref URL, ref headers, ref s, ref s, ref s);
             axWebLower.Navigate2(ref URL, ref headers, ref s, ref s, ref s);
             // Cleared before minimizing so the Resize handler treats this as a hide-to-tray.
@@ -438,7 +437,6 @@ namespace AgentFacade
         {
             PictureBox p = (PictureBox) sender;
             object[] method_Params = new object[1];
-            string pImage = p.Name;
             SkinControl sControl = new SkinControl ();
             bool toggleButton = false;
           
@@ -469,7 +467,7 @@ namespace AgentFacade
                                 {
                                     m.Invoke(this, method_Params);
                                 }
-                                catch (Exception ex) {}
+                                catch (Exception) {}
                             }
                             else
                             {
@@ -477,7 +475,7 @@ namespace AgentFacade
                                 {
                                     m.Invoke(this, null);
                                 }
-                                catch (Exception ex) {}
+                                catch (Exception) {}
                             }
                         }
                     }
@@ -501,7 +499,6 @@ namespace AgentFacade
         private void p_MouseUp (object sender, System.Windows.Forms.MouseEventArgs e)
         {
             PictureBox p = (PictureBox) sender;
-            string pImage = p.Name;            
             
             foreach (SkinControl control in sd.skinControls)
             {
@@ -516,7 +513,6 @@ namespace AgentFacade
         private void p_MouseDown (object sender, System.Windows.Forms.MouseEventArgs e) 
         {
             PictureBox p = (PictureBox) sender;
-            string pImage = p.Name;            
             
             foreach (SkinControl control in sd.skinControls)
             {
@@ -528,7 +524,6 @@ namespace AgentFacade
         private void p_MouseLeave (object sender, System.EventArgs e)
         {
             PictureBox p = (PictureBox) sender;
-            string pImage = p.Name;            
             
             foreach (SkinControl control in sd.skinControls)
             {
@@ -546,7 +541,6 @@ namespace AgentFacade
         private void p_MouseEnter (object sender, System.EventArgs e)
         {
             PictureBox p = (PictureBox) sender;
-            string pImage = p.Name;            
             
             foreach (SkinControl control in sd.skinControls)
             {
@@ -625,9 +619,9 @@ namespace AgentFacade
                 // The new location keeps the cursor at the same point on the form that was grabbed
                 // in MouseDown. For example, a form at X 100 grabbed at 20 with the cursor moved
                 // to 25 goes to X 105.
-                object x = this.Location.X + e.X - mousePoint.X;
-                object y = this.Location.Y + e.Y - mousePoint.Y;
-                this.SetDesktopLocation(Convert.ToInt32(x), Convert.ToInt32(y));
+                int x = this.Location.X + e.X - mousePoint.X;
+                int y = this.Location.Y + e.Y - mousePoint.Y;
+                this.SetDesktopLocation(x, y);
                 this.processingEvent = false;
             }
             currPoint.X = e.X;
@@ -826,18 +820,15 @@ namespace AgentFacade
 
         private void connectionTimer_Tick(object sender, System.EventArgs e)
         {
-            Icon c;
             if (agent.checkConnection (agent.ProgramID))
             {
-                c = new Icon (Application.StartupPath + "\\images\\chest.ico" );
-                sysTray.Icon = c;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest.ico" );
             }
             else
             {
                 // A lost connection stops the update animation and shows the not-connected icon.
                 iconChanger.Stop ();
-                Icon c2 = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico" );
-                sysTray.Icon = c2;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico" );
             }
         }
 
@@ -866,8 +857,7 @@ namespace AgentFacade
                 }
                 else
                 {
-                    Icon c = new Icon (Application.StartupPath + "\\images\\chest.ico");
-                    sysTray.Icon = c;
+                    sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest.ico");
                     iconChanger.Stop ();  
                 }
             }            
@@ -900,14 +890,12 @@ namespace AgentFacade
                 // 0.
                 int temp = Math.Abs(currentSysTrayIndex - 1);
                 string iconName = (string) iconNames[temp];
-                Icon c = new Icon (Application.StartupPath + "\\images\\" + iconName);
-                sysTray.Icon = c;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\" + iconName);
                 currentSysTrayIndex = temp;                    
             }
             else
             {
-                Icon c = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico");
-                sysTray.Icon = c;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico");
             }
             old.Dispose();
         }
@@ -920,8 +908,7 @@ namespace AgentFacade
                 contentChecker.Start ();
             else
             {
-                Icon c = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico");
-                sysTray.Icon = c;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest_notconnected.ico");
                 contentChecker.Start();
             }
             
@@ -989,7 +976,6 @@ namespace AgentFacade
         /// </summary>
         void IDocHostUIHandler.ShowContextMenu(uint dwID, ref tagPOINT ppt, object pcmdtReserved, object pdispReserved)
         {
-            Point pt = new Point (ppt.x, ppt.y); 
             cmMain.Show (this, PointToClient (System.Windows.Forms.Cursor.Position));
             // Throwing a COMException whose HRESULT is S_OK reports success to the browser, which
             // tells it the host has shown its own menu and the browser's default context menu must
@@ -1057,8 +1043,6 @@ namespace AgentFacade
             // lower-pane rotation stopped.
             try
             {
-                object URL = new object ();
-                URL = Application.StartupPath + "\\images\\intro.htm";
                 agent.loadService (agent.ProgramID);
                 // Startup, animation and polling timers all stop while the window is shown;
                 // polling resumes only through hideToSysTray or startupTimer.
@@ -1070,11 +1054,10 @@ namespace AgentFacade
                 this.WindowState = FormWindowState.Normal;
                 this.Show ();                    
                 this.BringToFront ();
-                Icon c = new Icon (Application.StartupPath + "\\images\\chest.ico");
-                sysTray.Icon = c;
+                sysTray.Icon = new Icon (Application.StartupPath + "\\images\\chest.ico");
                 this.Update ();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return;
             }
@@ -1128,7 +1111,7 @@ namespace AgentFacade
                     changeLowerContent (0);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
@@ -1150,7 +1133,7 @@ namespace AgentFacade
                     changeLowerContent (temp);      
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
